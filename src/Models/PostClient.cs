@@ -1,0 +1,717 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
+using RecoverySetup.Common;
+using RecoverySetup.Help;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using System.Web.Script.Serialization;
+
+namespace RecoverySetup.Models
+{
+	/// <summary>
+	/// Static helper for ad-platform conversion reports, SEM download-record lookups and gzip
+	/// analytics uploads; all state is static and shared across callers.
+	/// </summary>
+	internal class PostClient
+	{
+		private static string BingApi;
+
+		private static string lantanexAPI;
+
+		private static string semAPI;
+
+		private static string QHApi;
+
+		/// <summary>
+		/// Empty until SendEventToBaidu or configPostPreporty fills it from
+		/// SetupInfo.Current.config_token; once set it is reused for every later Baidu post.
+		/// </summary>
+		private static string token;
+
+		private static string baiduAPI;
+
+		private static string url;
+
+		private static string api;
+
+		private static string WMAPI;
+
+		private static string boundary;
+
+		private static Dictionary<string, object> userAngle
+		{
+			get;
+			set;
+		}
+
+		public static Dictionary<string, object> UserAngle
+		{
+			get
+			{
+				return PostClient.userAngle;
+			}
+			set
+			{
+				PostClient.userAngle = value;
+			}
+		}
+
+		static PostClient()
+		{
+			PostClient.BingApi = "https://bing-ads.apps.example/api/convertion";
+			PostClient.lantanexAPI = "https://sem.apps.example/pull/record/getDownloadLog?fileName=";
+			PostClient.semAPI = "https://sem.tools.example/pull/record/getDownloadLog?fileName=";
+			PostClient.QHApi = "https://convert.dop.360.cn/uploadWebConvert";
+			PostClient.token = "";
+			PostClient.baiduAPI = "https://ocpc.baidu.com/ocpcapi/api/uploadConvertData";
+			PostClient.url = "https://warehouse.apps.example/api";
+			PostClient.api = "/log/gzip/receive";
+			PostClient.WMAPI = "https://warehouse.apps.example/api/log/gzip/receive";
+			// One boundary per process, derived from the clock ticks in hex, so every multipart
+			// upload in a run shares it.
+			PostClient.boundary = string.Concat("----CustomBoundary", DateTime.Now.Ticks.ToString("x"));
+		}
+
+		/// <summary>
+		/// Retries by recursion while the body is not a JSON object with an int "code"; callers
+		/// pass 0, so at most 5 attempts are made (counter 0..4). A parsed reply with code other
+		/// than 200, or without an object "data", returns null at once with no retry.
+		/// </summary>
+		public static Dictionary<string, object> GetSEMInfo(string appName, int KeyConnectNum)
+		{
+			Dictionary<string, object> dictionary1;
+			try
+			{
+				string str = PostClient.HTTPGetNormal(string.Concat(PostClient.lantanexAPI, appName));
+				Dictionary<string, object> dictionaries = (Dictionary<string, object>)(new JavaScriptSerializer()).DeserializeObject(str);
+				if (dictionaries != null && dictionaries.ContainsKey("code") && dictionaries["code"] is int)
+				{
+					if ((int)(dictionaries["code"]) == 200 && dictionaries.ContainsKey("data"))
+					{
+						if (dictionaries["data"] is Dictionary<string, object> item)
+						{
+							dictionary1 = item;
+							return dictionary1;
+						}
+						// Reading "message" throws KeyNotFoundException if the key is absent; the
+						// outer catch then logs it and returns null.
+						if (!string.IsNullOrEmpty(dictionaries["message"] as string))
+						{
+							SendNetPowerTools.TrackKidDownFail(string.Concat("返回数据中不包含data", dictionaries["message"]));
+						}
+						else
+						{
+							SendNetPowerTools.TrackKidDownFail("返回数据中不包含data");
+						}
+					}
+					return null;
+				}
+				try
+				{
+					if (string.IsNullOrEmpty(str))
+					{
+						SendNetPowerTools.TrackKidDownFail("返回数据是null");
+					}
+					else
+					{
+						SendNetPowerTools.TrackKidDownFail(str);
+					}
+					// The counter is a by-value parameter, so each recursive call carries its own
+					// count.
+					KeyConnectNum++;
+					if (KeyConnectNum < 5)
+					{
+						dictionary1 = PostClient.GetSEMInfo(appName, KeyConnectNum);
+						return dictionary1;
+					}
+				}
+				catch (Exception exception)
+				{
+					SendNetPowerTools.TrackKidDownFail(exception.Message);
+				}
+				dictionary1 = null;
+			}
+			catch (Exception exception1)
+			{
+				SendNetPowerTools.TrackKidDownFail(string.Concat("keyID请求异常", exception1.Message));
+				dictionary1 = null;
+			}
+			return dictionary1;
+		}
+
+		/// <summary>
+		/// Same flow as GetSEMInfo, against the other record endpoint.
+		/// </summary>
+		public static Dictionary<string, object> GetSEMInfoGoogleAds(string appName, int KeyConnectNum)
+		{
+			Dictionary<string, object> dictionary1;
+			try
+			{
+				string str = PostClient.HTTPGetNormal(string.Concat(PostClient.semAPI, appName));
+				Dictionary<string, object> dictionaries = (Dictionary<string, object>)(new JavaScriptSerializer()).DeserializeObject(str);
+				if (dictionaries != null && dictionaries.ContainsKey("code") && dictionaries["code"] is int)
+				{
+					if ((int)(dictionaries["code"]) == 200 && dictionaries.ContainsKey("data"))
+					{
+						if (dictionaries["data"] is Dictionary<string, object> item)
+						{
+							dictionary1 = item;
+							return dictionary1;
+						}
+						if (!string.IsNullOrEmpty(dictionaries["message"] as string))
+						{
+							SendNetPowerTools.TrackKidDownFail(string.Concat("返回数据中不包含data", dictionaries["message"]));
+						}
+						else
+						{
+							SendNetPowerTools.TrackKidDownFail("返回数据中不包含data");
+						}
+					}
+					return null;
+				}
+				try
+				{
+					if (string.IsNullOrEmpty(str))
+					{
+						SendNetPowerTools.TrackKidDownFail("返回数据是null");
+					}
+					else
+					{
+						SendNetPowerTools.TrackKidDownFail(str);
+					}
+					KeyConnectNum++;
+					if (KeyConnectNum < 5)
+					{
+						dictionary1 = PostClient.GetSEMInfoGoogleAds(appName, KeyConnectNum);
+						return dictionary1;
+					}
+				}
+				catch (Exception exception)
+				{
+					SendNetPowerTools.TrackKidDownFail(exception.Message);
+				}
+				dictionary1 = null;
+			}
+			catch (Exception exception1)
+			{
+				SendNetPowerTools.TrackKidDownFail(string.Concat("keyID请求异常", exception1.Message));
+				dictionary1 = null;
+			}
+			return dictionary1;
+		}
+
+		/// <summary>
+		/// On the QH360SEM platform the url argument is ignored and the event goes to the 360
+		/// endpoint using the "qhclickid" from SemDic; other BDConvertType values send nothing
+		/// there. Returns "" on success or the exception text; never throws.
+		/// </summary>
+		public static string SendEventToBaidu(string url, BDConvertType type)
+		{
+			string str;
+			if (SetupInfo.Current.Platform.ToString().Equals("QH360SEM"))
+			{
+				try
+				{
+					if (SetupInfo.Current.SemDic.ContainsKey("qhclickid"))
+					{
+						if (type == BDConvertType.Install)
+						{
+							PostClient.SendMsgToQH(SetupInfo.Current.SemDic["qhclickid"] as string, "COUSTOMIZE");
+						}
+						else if (type == BDConvertType.ValidUser)
+						{
+							PostClient.SendMsgToQH(SetupInfo.Current.SemDic["qhclickid"] as string, "ADVISORY_BUTTON");
+						}
+					}
+					str = "";
+				}
+				catch (Exception exception)
+				{
+					str = exception.ToString();
+				}
+				return str;
+			}
+			try
+			{
+				Dictionary<string, object> strs = new Dictionary<string, object>()
+				{
+					{ "logidUrl", url },
+					{ "newType", (int)type }
+				};
+				Dictionary<string, object> strs1 = new Dictionary<string, object>();
+				// Resolves the token only on first use: SetTokenOrSign may pick a token matching
+				// the landing URL, and the result is then cached in the static field.
+				if (string.IsNullOrEmpty(PostClient.token))
+				{
+					if (!string.IsNullOrEmpty(SetupInfo.Current.config_token))
+					{
+						PostClient.SetTokenOrSign();
+					}
+					PostClient.token = SetupInfo.Current.config_token;
+				}
+				strs1.Add("token", PostClient.token);
+				strs1.Add("conversionTypes", new List<object>()
+				{
+					strs
+				});
+				// The reply body is returned even for HTTP error statuses, because HTTPPostNormal
+				// reads the error response too.
+				str = PostClient.HTTPPostNormal(PostClient.baiduAPI, PostClient.ToJson(strs1));
+			}
+			catch (Exception exception1)
+			{
+				str = exception1.ToString();
+			}
+			return str;
+		}
+
+		/// <summary>
+		/// Returns the server reply, "" when a WebException is swallowed, or the exception text;
+		/// never throws.
+		/// </summary>
+		public static async Task<string> SendEventToWM(Dictionary<string, object> data)
+		{
+			try
+			{
+				PostClient.ToJson(data);
+				return await PostClient.HttpPostMultipartFormData(PostClient.WMAPI, PostClient.ToJson(data), "body");
+			}
+			catch (Exception exception)
+			{
+				return exception.ToString();
+			}
+		}
+
+		public static void SendCalrefenClineDown(string statue, string fionMsg)
+		{
+			try
+			{
+				// Fire-and-forget: the task is not awaited, so failures inside it are not caught
+				// here.
+				PostClient.SendEventToWM(AnalysisData.GetAnalysisData("CalrefenClineDown", new Dictionary<string, object>()
+				{
+					{ "statue", statue },
+					{ "FionMsg", fionMsg }
+				}));
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		/// <summary>
+		/// Posts the JSON gzip-compressed as one file part named by fileName. An empty json makes
+		/// GZipCompressString return null, and ByteArrayContent throws on a null array, which
+		/// surfaces as the task's exception since only WebException is caught.
+		/// </summary>
+		public static async Task<string> HttpPostMultipartFormData(string url, string json, string fileName)
+		{
+			string str = "";
+			try
+			{
+				using (MultipartFormDataContent multipartFormDataContent = new MultipartFormDataContent(PostClient.boundary))
+				{
+					ByteArrayContent byteArrayContent = new ByteArrayContent(PostClient.GZipCompressString(json));
+					multipartFormDataContent.Add(byteArrayContent, fileName, fileName);
+					HttpClientHandler httpClientHandler = new HttpClientHandler();
+					HttpRequestMessage httpRequestMessage = new HttpRequestMessage(System.Net.Http.HttpMethod.Post, url)
+					{
+						Headers = { ExpectContinue = new bool?(false) },
+						Content = multipartFormDataContent
+					};
+					str = await (await (new HttpClient(httpClientHandler)).SendAsync(httpRequestMessage)).Content.ReadAsStringAsync();
+				}
+			}
+			catch (WebException)
+			{
+			}
+			return str;
+		}
+
+		private static string HTTPPostNormal(string url, string jsonStr)
+		{
+			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
+			httpWebRequest.Method = "POST";
+			byte[] bytes = Encoding.UTF8.GetBytes(jsonStr);
+			httpWebRequest.ContentType = "application/json";
+			int length = (int)bytes.Length;
+			httpWebRequest.ContentLength = (long)length;
+			Stream requestStream = httpWebRequest.GetRequestStream();
+			requestStream.Write(bytes, 0, (int)bytes.Length);
+			requestStream.Close();
+			string end;
+			try
+			{
+				end = (new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream(), Encoding.GetEncoding("utf-8"))).ReadToEnd();
+			}
+			catch (WebException webException)
+			{
+				// A WebException without a response (DNS failure, timeout) has a null Response, so
+				// this line throws to the caller.
+				end = (new StreamReader(((HttpWebResponse)webException.Response).GetResponseStream(), Encoding.GetEncoding("utf-8"))).ReadToEnd();
+			}
+			return end;
+		}
+
+		private static string HTTPGetNormal(string url)
+		{
+			string end;
+			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
+			// The method name is sent as given; HTTP method tokens are case-sensitive.
+			httpWebRequest.Method = "Get";
+			httpWebRequest.ContentType = "application/json";
+			try
+			{
+				HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+				using (Stream responseStream = httpWebResponse.GetResponseStream())
+				{
+					if (responseStream == null)
+					{
+						return string.Concat("网络错误(Network error)：", new ArgumentNullException("webStream"));
+					}
+					using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
+					{
+						string end1 = streamReader.ReadToEnd();
+						httpWebResponse.Close();
+						streamReader.Close();
+						end = end1;
+					}
+				}
+			}
+			catch (WebException webException)
+			{
+				end = (new StreamReader(((HttpWebResponse)webException.Response).GetResponseStream(), Encoding.GetEncoding("utf-8"))).ReadToEnd();
+			}
+			return end;
+		}
+
+		/// <summary>
+		/// Reads at most 131072 characters; filling the whole 131073-char buffer means the body was
+		/// too large, and null is returned without parsing.
+		/// </summary>
+		internal static Dictionary<string, object> GetOfficialAdvertisement(string fileName)
+		{
+			Dictionary<string, object> dictionary;
+			try
+			{
+				string str = string.Concat(PostClient.semAPI, Uri.EscapeDataString(fileName));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(str);
+				// 5-second limits on connect and on each read keep setup from stalling on this
+				// request.
+				httpWebRequest.Timeout = 5000;
+				httpWebRequest.ReadWriteTimeout = 5000;
+				using (WebResponse response = httpWebRequest.GetResponse())
+				{
+					using (Stream responseStream = response.GetResponseStream())
+					{
+						using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
+						{
+							char[] chrArray = new char[131073];
+							int num = 0;
+							while (num < (int)chrArray.Length)
+							{
+								int num1 = streamReader.Read(chrArray, num, (int)chrArray.Length - num);
+								int num2 = num1;
+								if (num1 <= 0)
+								{
+									break;
+								}
+								num = num + num2;
+							}
+							if (num == (int)chrArray.Length)
+							{
+								dictionary = null;
+								return dictionary;
+							}
+							JObject jTokens = JObject.Parse(new string(chrArray, 0, num));
+							// Null is returned unless "code" is exactly 200 and "data" is a JSON
+							// object.
+							if (jTokens["code"]?.ToObject<int>() != 200 || !(jTokens["data"] is JObject jObjects))
+							{
+								dictionary = null;
+							}
+							else
+							{
+								dictionary = jObjects.ToObject<Dictionary<string, object>>();
+							}
+						}
+					}
+				}
+			}
+			catch (Exception exception)
+			{
+				AdsHelper.ReportOfficial("ad-request", exception);
+				dictionary = null;
+			}
+			return dictionary;
+		}
+
+		/// <summary>
+		/// Only the Official platform uses Json.NET. Other platforms use a hand-built writer that
+		/// does not escape quotes or backslashes inside strings, writes keys unescaped, emits
+		/// numbers and bools via ToString (so true becomes "True"), and emits nothing at all for
+		/// null.
+		/// </summary>
+		private static string ToJson(object obj)
+		{
+			if (SetupInfo.Current.Platform == PublishPlatform.Official)
+			{
+				return JsonConvert.SerializeObject(obj);
+			}
+			string str = "";
+			if (obj is string)
+			{
+				str = string.Format("\"{0}\"", obj as string);
+			}
+			else if (!(obj is Dictionary<string, object> strs))
+			{
+				List<object> objs = obj as List<object>;
+				if (objs != null)
+				{
+					str = PostClient.ListToJson(objs);
+				}
+				else if (obj == null)
+				{
+					str = "";
+				}
+				else
+				{
+					str = obj.ToString();
+				}
+			}
+			else
+			{
+				str = PostClient.DictionaryToJson(strs);
+			}
+			return str;
+		}
+
+		private static string DictionaryToJson(Dictionary<string, object> dict)
+		{
+			IEnumerable<string> strs = 
+				from d in dict
+				select string.Format("\"{0}\": {1}", d.Key, string.Join(",", new string[] { PostClient.ToJson(d.Value) }));
+
+			return "{" + string.Join(",", strs) + "}";
+		}
+
+		private static string ListToJson(List<object> list)
+		{
+			IEnumerable<string> strs = 
+				from d in list
+				select PostClient.ToJson(d);
+
+			return "[" + string.Join(",", strs) + "]";
+		}
+
+		public static byte[] GZipCompressString(string rawString)
+		{
+			// Returns null for null or empty input rather than an empty gzip stream.
+			if (string.IsNullOrEmpty(rawString) || rawString.Length == 0)
+			{
+				return null;
+			}
+			return PostClient.Compress(Encoding.UTF8.GetBytes(rawString.ToString()));
+		}
+
+		public static byte[] Compress(byte[] rawData)
+		{
+			byte[] array;
+			MemoryStream memoryStream = new MemoryStream();
+			// leaveOpen is true so the MemoryStream stays readable after Close flushes the gzip
+			// footer; ToArray must run after Close or the output is truncated.
+			GZipStream gZipStream = new GZipStream(memoryStream, CompressionMode.Compress, true);
+			gZipStream.Write(rawData, 0, (int)rawData.Length);
+			gZipStream.Close();
+			array = memoryStream.ToArray();
+			return array;
+		}
+
+		public static void SendMsgToQH(string qhclickid, string eventName)
+		{
+			PostClient.HttpQHRequest(new Dictionary<string, object>()
+			{
+				{ 
+					"data", new Dictionary<string, object>()
+					{
+						{ "data_industry", "ocpc_ps_convert" },
+						{ 
+							"data_detail", new Dictionary<string, object>()
+							{
+								{ "qhclickid", qhclickid },
+								{ "event", eventName }
+							}
+						}
+					}
+				}
+			});
+		}
+
+		public static void HttpQHRequest(Dictionary<string, object> dict)
+		{
+			try
+			{
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(PostClient.QHApi);
+				httpWebRequest.Method = "POST";
+				httpWebRequest.ContentType = "application/json;charset=utf-8";
+				string value = "";
+				if (!string.IsNullOrEmpty(SetupInfo.Current.config_sign))
+				{
+					value = SetupInfo.Current.config_sign;
+				}
+				string value2 = "";
+				if (!string.IsNullOrEmpty(SetupInfo.Current.config_secret))
+				{
+					value2 = SetupInfo.Current.config_secret;
+				}
+				string json = PostClient.ToJson(dict);
+				// The App-Sign header is the MD5 of the secret followed by the exact body bytes
+				// sent, so the JSON must not change after this point.
+				string mD5WithString = PostClient.GetMD5WithString(value2 + json);
+				httpWebRequest.Headers["App-Key"] = value;
+				httpWebRequest.Headers["App-Sign"] = mD5WithString;
+				byte[] bytes = Encoding.UTF8.GetBytes(json);
+				httpWebRequest.ContentType = "application/json";
+				int length = (int)bytes.Length;
+				httpWebRequest.ContentLength = (long)length;
+				Stream requestStream = httpWebRequest.GetRequestStream();
+				requestStream.Write(bytes, 0, (int)bytes.Length);
+				requestStream.Close();
+				Console.WriteLine((new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream(), Encoding.GetEncoding("utf-8"))).ReadToEnd());
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public static string GetMD5WithString(string source)
+		{
+			MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
+			byte[] bytes = Encoding.UTF8.GetBytes(source);
+			byte[] numArray = mD5CryptoServiceProvider.ComputeHash(bytes, 0, (int)bytes.Length);
+			mD5CryptoServiceProvider.Clear();
+			string empty = string.Empty;
+			for (int i = 0; i < (int)numArray.Length; i++)
+			{
+				empty = string.Concat(empty, Convert.ToString(numArray[i], 16).PadLeft(2, '0'));
+			}
+			// Each byte is already padded to two hex digits, so this only matters if the hash is
+			// shorter than 16 bytes.
+			empty = empty.PadLeft(32, '0');
+			return empty;
+		}
+
+		/// <summary>
+		/// Persists the current platform settings under the account folder: sign/secret for 360,
+		/// otherwise the token. Errors are ignored.
+		/// </summary>
+		public static void configPostPreporty()
+		{
+			try
+			{
+				if (SetupInfo.Current.Platform.ToString().Equals("QH360SEM"))
+				{
+					string saveConfigFilePatg = PostClient.GetSaveConfigFilePatg("QH360");
+					string json = PostClient.ToJson(new Dictionary<string, object>()
+					{
+						{ "sign", SetupInfo.Current.config_sign },
+						{ "secret", SetupInfo.Current.config_secret }
+					});
+					File.WriteAllText(saveConfigFilePatg, json, Encoding.UTF8);
+				}
+				else if (!string.IsNullOrEmpty(SetupInfo.Current.config_token))
+				{
+					PostClient.token = SetupInfo.Current.config_token;
+					File.WriteAllText(PostClient.GetSaveConfigFilePatg("token"), PostClient.token, Encoding.UTF8);
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		/// <summary>
+		/// Returns "" on any failure, so callers writing to that path fail and must tolerate it.
+		/// </summary>
+		public static string GetSaveConfigFilePatg(string fileName)
+		{
+			string str;
+			try
+			{
+				string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+				folderPath = Path.Combine(folderPath, SetupInfo.Current.AccountFolder);
+				if (!Directory.Exists(folderPath))
+				{
+					Directory.CreateDirectory(folderPath);
+				}
+				folderPath = Path.Combine(folderPath, string.Concat(fileName, ".vid"));
+				str = folderPath;
+			}
+			catch (Exception)
+			{
+				str = "";
+			}
+			return str;
+		}
+
+		public static void SetTokenOrSign()
+		{
+			try
+			{
+				// For each configured key found in the landing URL the values are overwritten, so
+				// the last matching key in dictionary order wins.
+				if (SetupInfo.Current.Platform.ToString().Equals("QH360SEM"))
+				{
+					if (SetupInfo.Current.config_dic == null || SetupInfo.Current.SemDic == null)
+					{
+						return;
+					}
+					// Missing "QH360Config" or "orginUrl" keys throw and are swallowed, leaving
+					// sign and secret unchanged.
+					Dictionary<string, object> item = SetupInfo.Current.config_dic["QH360Config"] as Dictionary<string, object>;
+					string item1 = SetupInfo.Current.SemDic["orginUrl"] as string;
+					foreach (string key in item.Keys)
+					{
+						if (!item1.Contains(key))
+						{
+							continue;
+						}
+						Dictionary<string, object> strs = item[key] as Dictionary<string, object>;
+						SetupInfo.Current.config_sign = strs["sign"] as string;
+						SetupInfo.Current.config_secret = strs["secret"] as string;
+					}
+				}
+				else if (SetupInfo.Current.config_dic != null && SetupInfo.Current.SemDic != null)
+				{
+					Dictionary<string, object> strs1 = SetupInfo.Current.config_dic["BDConfig"] as Dictionary<string, object>;
+					if (SetupInfo.Current.SemDic.ContainsKey("orginUrl"))
+					{
+						string item2 = SetupInfo.Current.SemDic["orginUrl"] as string;
+						foreach (string str in strs1.Keys)
+						{
+							if (!item2.Contains(str))
+							{
+								continue;
+							}
+							SetupInfo.Current.config_token = strs1[str] as string;
+						}
+					}
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+	}
+}
