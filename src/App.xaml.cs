@@ -2,12 +2,10 @@ using System;
 using System.Linq;
 using System.Windows;
 using RecoverySetup.Common;
-using RecoverySetup.FileUn;
 using RecoverySetup.Accounts;
 using System.Diagnostics;
 using System.Threading;
 using RecoverySetup.Help;
-using RecoverySetup.Dump;
 
 namespace RecoverySetup
 {

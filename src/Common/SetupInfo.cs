@@ -226,9 +226,17 @@ namespace RecoverySetup.Common
         public bool IsSend = false;
         #endregion
 
+        /// <summary>
+        /// A system language whose two-letter code is not offered falls back to English; an
+        /// offered one stays, and LanguageHelper.LangRdTrans maps its region.
+        /// </summary>
         public void LoadChangeLanuage()
         {
-
+            if (!GetLaunageChangeLocationData().Exists(lang => lang.Code == LangCode))
+            {
+                LangCode = "en";
+                UICulture_Name = "en-US";
+            }
         }
 
         public Dictionary<string, object> SemDic = new Dictionary<string, object>();
