@@ -223,15 +223,15 @@ namespace RecoverySetup.Models
 			{
 				try
 				{
-					if (SetupInfo.Current.SemDic.ContainsKey("qhclickid"))
+					if (SendNetPowerTools.SemDic.ContainsKey("qhclickid"))
 					{
 						if (type == BDConvertType.Install)
 						{
-							PostClient.SendMsgToQH(SetupInfo.Current.SemDic["qhclickid"] as string, "COUSTOMIZE");
+							PostClient.SendMsgToQH(SendNetPowerTools.SemDic["qhclickid"] as string, "COUSTOMIZE");
 						}
 						else if (type == BDConvertType.ValidUser)
 						{
-							PostClient.SendMsgToQH(SetupInfo.Current.SemDic["qhclickid"] as string, "ADVISORY_BUTTON");
+							PostClient.SendMsgToQH(SendNetPowerTools.SemDic["qhclickid"] as string, "ADVISORY_BUTTON");
 						}
 					}
 					str = "";
@@ -673,14 +673,14 @@ namespace RecoverySetup.Models
 				// the last matching key in dictionary order wins.
 				if (SetupInfo.Current.Platform.ToString().Equals("QH360SEM"))
 				{
-					if (SetupInfo.Current.config_dic == null || SetupInfo.Current.SemDic == null)
+					if (SetupInfo.Current.config_dic == null || SendNetPowerTools.SemDic == null)
 					{
 						return;
 					}
 					// Missing "QH360Config" or "orginUrl" keys throw and are swallowed, leaving
 					// sign and secret unchanged.
 					Dictionary<string, object> item = SetupInfo.Current.config_dic["QH360Config"] as Dictionary<string, object>;
-					string item1 = SetupInfo.Current.SemDic["orginUrl"] as string;
+					string item1 = SendNetPowerTools.SemDic["orginUrl"] as string;
 					foreach (string key in item.Keys)
 					{
 						if (!item1.Contains(key))
@@ -692,12 +692,12 @@ namespace RecoverySetup.Models
 						SetupInfo.Current.config_secret = strs["secret"] as string;
 					}
 				}
-				else if (SetupInfo.Current.config_dic != null && SetupInfo.Current.SemDic != null)
+				else if (SetupInfo.Current.config_dic != null && SendNetPowerTools.SemDic != null)
 				{
 					Dictionary<string, object> strs1 = SetupInfo.Current.config_dic["BDConfig"] as Dictionary<string, object>;
-					if (SetupInfo.Current.SemDic.ContainsKey("orginUrl"))
+					if (SendNetPowerTools.SemDic.ContainsKey("orginUrl"))
 					{
-						string item2 = SetupInfo.Current.SemDic["orginUrl"] as string;
+						string item2 = SendNetPowerTools.SemDic["orginUrl"] as string;
 						foreach (string str in strs1.Keys)
 						{
 							if (!item2.Contains(str))
