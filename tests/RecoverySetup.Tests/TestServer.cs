@@ -37,6 +37,9 @@ namespace RecoverySetup.Tests
 
         static TestServer()
         {
+            // Every routed address shares this one host, and some callers never close their
+            // responses: the default two connections per host would soon all be held.
+            ServicePointManager.DefaultConnectionLimit = 1000;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             BaseUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
