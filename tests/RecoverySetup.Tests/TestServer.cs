@@ -17,7 +17,6 @@ namespace RecoverySetup.Tests
     /// </summary>
     internal sealed class Recorded
     {
-        public string Method;
         public string PathAndQuery;
         public string ContentType;
         public NameValueCollection Headers;
@@ -56,7 +55,6 @@ namespace RecoverySetup.Tests
             context.Request.InputStream.CopyTo(body);
             var request = new Recorded
             {
-                Method = context.Request.HttpMethod,
                 PathAndQuery = context.Request.RawUrl,
                 ContentType = context.Request.ContentType,
                 Headers = context.Request.Headers,
