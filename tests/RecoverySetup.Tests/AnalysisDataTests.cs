@@ -31,6 +31,8 @@ namespace RecoverySetup.Tests
         [Fact]
         public void GetAnalysisData_BuildsTheEventWithTheCampaignFieldsOfSemDic()
         {
+            // Read once from SetupInfo.Current.Platform, whatever an earlier test had set it to.
+            AnalysisData.AppChannelName = "Official";
             SendNetPowerTools.SemDic = new Dictionary<string, object>
             {
                 { "groupid", new string('g', 600) }, { "KeyWordID", "k-upper" }, { "keywordid", "k-lower" }, { "fName", "Setup_k7.exe" }
