@@ -48,7 +48,7 @@ namespace RecoverySetup
             {
                 // A process that already exited or cannot be killed is ignored; the wait is capped
                 // at two seconds per process.
-                try { p.Kill(); p.WaitForExit(2000); } catch { }
+                using (p) try { p.Kill(); p.WaitForExit(2000); } catch { }
             }
         }
     }

@@ -31,21 +31,23 @@ namespace RecoverySetup.Accounts
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(url);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                long allLength = response.ContentLength;
-                Stream stream1 = response.GetResponseStream();
-                Stream stream2 = new FileStream(locationPath, FileMode.Create);
-                long num1 = 0L;
-                byte[] buffer = new byte[2048];
-                // The byte counter is kept but never read; the whole response is copied to the
-                // file before the config is parsed.
-                for (int length = stream1.Read(buffer, 0, buffer.Length); length > 0; length = stream1.Read(buffer, 0, buffer.Length))
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream stream1 = response.GetResponseStream())
+                using (Stream stream2 = new FileStream(locationPath, FileMode.Create))
                 {
-                    num1 = length + num1;
-                    stream2.Write(buffer, 0, length);
+                    long allLength = response.ContentLength;
+                    long num1 = 0L;
+                    byte[] buffer = new byte[2048];
+                    // The byte counter is kept but never read; the whole response is copied to the
+                    // file before the config is parsed.
+                    for (int length = stream1.Read(buffer, 0, buffer.Length); length > 0; length = stream1.Read(buffer, 0, buffer.Length))
+                    {
+                        num1 = length + num1;
+                        stream2.Write(buffer, 0, length);
+                    }
+                    stream2.Close();
+                    stream1.Close();
                 }
-                stream2.Close();
-                stream1.Close();
                 // Parsing runs only after the file is fully written and closed; any failure is
                 // swallowed and the delegate is not invoked.
                 downLoadOver();
@@ -107,19 +109,21 @@ namespace RecoverySetup.Accounts
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(SetupInfo.Current.url);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                long allLength = response.ContentLength;
-                Stream stream1 = response.GetResponseStream();
-                Stream stream2 = new FileStream(SetupInfo.Current.AccountLocationPath, FileMode.Create);
-                long num1 = 0L;
-                byte[] buffer = new byte[2048];
-                for (int length = stream1.Read(buffer, 0, buffer.Length); length > 0; length = stream1.Read(buffer, 0, buffer.Length))
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream stream1 = response.GetResponseStream())
+                using (Stream stream2 = new FileStream(SetupInfo.Current.AccountLocationPath, FileMode.Create))
                 {
-                    num1 = length + num1;
-                    stream2.Write(buffer, 0, length);
+                    long allLength = response.ContentLength;
+                    long num1 = 0L;
+                    byte[] buffer = new byte[2048];
+                    for (int length = stream1.Read(buffer, 0, buffer.Length); length > 0; length = stream1.Read(buffer, 0, buffer.Length))
+                    {
+                        num1 = length + num1;
+                        stream2.Write(buffer, 0, length);
+                    }
+                    stream2.Close();
+                    stream1.Close();
                 }
-                stream2.Close();
-                stream1.Close();
 
                 if (File.Exists(SetupInfo.Current.AccountLocationPath))
                 {

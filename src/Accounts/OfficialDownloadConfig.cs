@@ -13,7 +13,7 @@ namespace RecoverySetup.Accounts
     {
         /// <summary>
         /// Only official builds use this path; every failure is reported and swallowed, leaving the
-        /// earlier download settings unchanged.
+        /// earlier download settings, or those of the cached config, unchanged.
         /// </summary>
         internal static void Load(bool isGetDownload)
         {
@@ -23,9 +23,9 @@ namespace RecoverySetup.Accounts
                 var path = SetupInfo.Current.GrayRoleLocationPath;
                 if (File.Exists(path))
                 {
-                    // A cached config that fails to parse or apply is reported and then replaced
-                    // by a fresh download.
-                    try { Apply(ReadConfig(path), isGetDownload); return; }
+                    // The cached config stands until a fresh download applies; one that fails to
+                    // parse or apply is reported.
+                    try { Apply(ReadConfig(path), isGetDownload); }
                     catch (Exception ex) { Help.AdsHelper.ReportOfficial("config-cache", ex); }
                 }
                 var request = (HttpWebRequest)WebRequest.Create(SetupInfo.Current.GrayUrl);

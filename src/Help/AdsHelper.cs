@@ -268,11 +268,16 @@ namespace RecoverySetup.Help
                     }
 
                 }
+                else
+                {
+                    SendNetPowerTools.SemDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(PrintAdvertisementFilePath));
+                }
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SendNetPowerTools.TrackInstallerCheck("AdvertisementSaveFail", ex.Message);
             }
 
         }

@@ -144,13 +144,18 @@ namespace RecoverySetup.Help
         {
             try
             {
-                ManagementClass mc = new ManagementClass("Win32_Processor");
-                ManagementObjectCollection moc = mc.GetInstances();
-                foreach (ManagementObject mo in moc)
+                using (ManagementClass mc = new ManagementClass("Win32_Processor"))
+                using (ManagementObjectCollection moc = mc.GetInstances())
                 {
-                    return mo.Properties["ProcessorId"].Value.ToString();
+                    foreach (ManagementObject mo in moc)
+                    {
+                        using (mo)
+                        {
+                            return mo.Properties["ProcessorId"].Value.ToString();
+                        }
+                    }
+                    return "";
                 }
-                return "";
             }catch (Exception e)
             {
                 return "";
@@ -271,21 +276,24 @@ namespace RecoverySetup.Help
 
             try
             {
-                ManagementObjectCollection queryCollection = new ManagementObjectSearcher(wmiScope, strWQL).Get();
-                var searchValue = default(T);
-                foreach (ManagementObject mo in queryCollection)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiScope, strWQL))
+                using (ManagementObjectCollection queryCollection = searcher.Get())
                 {
-                    var value = mo[wmiObjProperty];
-                    if (value is null) continue;
+                    var searchValue = default(T);
+                    foreach (ManagementObject mo in queryCollection)
+                    {
+                        var value = mo[wmiObjProperty];
+                        if (value is null) continue;
 
-                    // A direct unboxing cast: T must match the WMI CIM type exactly, e.g. ulong
-                    // for TotalPhysicalMemory, or the InvalidCastException handler returns
-                    // default.
-                    searchValue = (T)value;
-                    mo.Dispose();
+                        // A direct unboxing cast: T must match the WMI CIM type exactly, e.g. ulong
+                        // for TotalPhysicalMemory, or the InvalidCastException handler returns
+                        // default.
+                        searchValue = (T)value;
+                        mo.Dispose();
+                        return searchValue;
+                    }
                     return searchValue;
                 }
-                return searchValue;
             }
             catch (ManagementException)
             {

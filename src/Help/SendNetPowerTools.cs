@@ -14,7 +14,7 @@ namespace RecoverySetup.Help
 
         /// <summary>
         /// runPath is not used. If the first send throws, a second crash event is tried; failReason
-        /// is added only when savePath is non-empty.
+        /// is added only when the exception message is non-empty.
         /// </summary>
         public static void TrackApplicationStartFaileLocation(string savePath,string runPath)
         {
@@ -34,7 +34,7 @@ namespace RecoverySetup.Help
                 {
                     var data = new Dictionary<string, object>();
                     data.Add("state", "运行主项目崩溃");
-                    if (!string.IsNullOrEmpty(savePath))
+                    if (!string.IsNullOrEmpty(e1.Message))
                     {
                         data.Add("failReason", AnalysisData.ClipStringToShort(e1.Message));
                     }

@@ -93,7 +93,7 @@ namespace RecoverySetup.Models
 			Dictionary<string, object> dictionary1;
 			try
 			{
-				string str = PostClient.HTTPGetNormal(string.Concat(PostClient.lantanexAPI, appName));
+				string str = PostClient.HTTPGetNormal(string.Concat(PostClient.lantanexAPI, Uri.EscapeDataString(appName)));
 				Dictionary<string, object> dictionaries = (Dictionary<string, object>)(new JavaScriptSerializer()).DeserializeObject(str);
 				if (dictionaries != null && dictionaries.ContainsKey("code") && dictionaries["code"] is int)
 				{
@@ -158,7 +158,7 @@ namespace RecoverySetup.Models
 			Dictionary<string, object> dictionary1;
 			try
 			{
-				string str = PostClient.HTTPGetNormal(string.Concat(PostClient.semAPI, appName));
+				string str = PostClient.HTTPGetNormal(string.Concat(PostClient.semAPI, Uri.EscapeDataString(appName)));
 				Dictionary<string, object> dictionaries = (Dictionary<string, object>)(new JavaScriptSerializer()).DeserializeObject(str);
 				if (dictionaries != null && dictionaries.ContainsKey("code") && dictionaries["code"] is int)
 				{
@@ -330,7 +330,11 @@ namespace RecoverySetup.Models
 						Headers = { ExpectContinue = new bool?(false) },
 						Content = multipartFormDataContent
 					};
-					str = await (await (new HttpClient(httpClientHandler)).SendAsync(httpRequestMessage)).Content.ReadAsStringAsync();
+					using (HttpClient httpClient = new HttpClient(httpClientHandler))
+					using (HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage))
+					{
+						str = await httpResponseMessage.Content.ReadAsStringAsync();
+					}
 				}
 			}
 			catch (WebException)
@@ -391,7 +395,10 @@ namespace RecoverySetup.Models
 			}
 			catch (WebException webException)
 			{
-				end = (new StreamReader(((HttpWebResponse)webException.Response).GetResponseStream(), Encoding.GetEncoding("utf-8"))).ReadToEnd();
+				using (StreamReader streamReader = new StreamReader(((HttpWebResponse)webException.Response).GetResponseStream(), Encoding.GetEncoding("utf-8")))
+				{
+					end = streamReader.ReadToEnd();
+				}
 			}
 			return end;
 		}
@@ -458,10 +465,9 @@ namespace RecoverySetup.Models
 		}
 
 		/// <summary>
-		/// Only the Official platform uses Json.NET. Other platforms use a hand-built writer that
-		/// does not escape quotes or backslashes inside strings, writes keys unescaped, emits
-		/// numbers and bools via ToString (so true becomes "True"), and emits nothing at all for
-		/// null.
+		/// Only the Official platform uses Json.NET throughout. Other platforms use a hand-built
+		/// writer that escapes strings with Json.NET but writes keys unescaped, emits numbers and
+		/// bools via ToString (so true becomes "True"), and emits nothing at all for null.
 		/// </summary>
 		private static string ToJson(object obj)
 		{
@@ -472,7 +478,7 @@ namespace RecoverySetup.Models
 			string str = "";
 			if (obj is string)
 			{
-				str = string.Format("\"{0}\"", obj as string);
+				str = JsonConvert.ToString(obj as string);
 			}
 			else if (!(obj is Dictionary<string, object> strs))
 			{

@@ -155,6 +155,11 @@ namespace RecoverySetup.Until
                 // 文件未被占用
                 return false;
             }
+            catch (Exception ex) when (ex is FileNotFoundException || ex is DirectoryNotFoundException)
+            {
+                // 文件不存在，未被占用
+                return false;
+            }
             catch
             {
                 // 文件已被占用

@@ -89,11 +89,11 @@ namespace RecoverySetup.Tests
             PostClient.configPostPreporty();
             Assert.Equal("token-saved", File.ReadAllText(AccountFile("token.vid")));
 
-            SetupInfo.Current.Init(s => { s.Platform = PublishPlatform.QH360SEM; s.config_sign = "app-key"; s.config_secret = "app-secret"; });
+            SetupInfo.Current.Init(s => { s.Platform = PublishPlatform.QH360SEM; s.config_sign = "app-key"; s.config_secret = "app\\secret \"2\""; });
             PostClient.configPostPreporty();
             var saved = JObject.Parse(File.ReadAllText(AccountFile("QH360.vid")));
             Assert.Equal("app-key", (string)saved["sign"]);
-            Assert.Equal("app-secret", (string)saved["secret"]);
+            Assert.Equal("app\\secret \"2\"", (string)saved["secret"]);
         }
     }
 }

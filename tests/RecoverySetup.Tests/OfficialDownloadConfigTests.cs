@@ -34,7 +34,7 @@ namespace RecoverySetup.Tests
         }
 
         [Fact]
-        public void DownLoadAppConfig_ResolvesTheAddressOfTheStoredRole_ThenUsesTheCache()
+        public void DownLoadAppConfig_ResolvesTheAddressOfTheStoredRole_FetchesAgain_AndKeepsTheCacheWhenTheFetchFails()
         {
             TestServer.Answer(200, Config());
 
@@ -48,10 +48,17 @@ namespace RecoverySetup.Tests
 
             var other = role == "a" ? "b" : "a";
             File.WriteAllText(AccountConfig.locationRolePath, other);
+            TestServer.Answer(200, Config("https://cdn2.example/"));
             AccountConfig.DownLoadAppConfig(false);
 
-            Assert.Equal("https://cdn.example/web/package/setup-" + other + ".exe", SetupInfo.Current.DownLoadURL);
+            Assert.Equal("https://cdn2.example/web/package/setup-" + other + ".exe", SetupInfo.Current.DownLoadURL);
             Assert.Single(TestServer.Requests);
+
+            TestServer.Answer(500, "busy");
+            SetupInfo.Current.DownLoadURL = "https://earlier.example/setup.exe";
+            AccountConfig.DownLoadAppConfig(false);
+
+            Assert.Equal("https://cdn2.example/web/package/setup-" + other + ".exe", SetupInfo.Current.DownLoadURL);
         }
 
         [Theory]
