@@ -1,55 +1,29 @@
-using System;
-using System.Linq;
-using System.Windows;
 using RecoverySetup.Common;
-using RecoverySetup.Accounts;
-using System.Diagnostics;
-using System.Threading;
 using RecoverySetup.Help;
+using System.Windows;
 
 namespace RecoverySetup
 {
     /// <summary>
-    /// 程序入口
+    /// Interaction logic for App.xaml
     /// </summary>
-    public class Program
+    public partial class App : Application
     {
-        [STAThread]
-        static void Main(string[] args)
+        /// <summary>
+        /// Language setup happens in the constructor, before OnStartup, so it precedes any window.
+        /// </summary>
+        public App() : base()
         {
-            bool createdNew;
-            // The mutex is held for the whole run, so a second launch sees createdNew false and
-            // ends this copy rather than exiting itself.
-            using (var mutex = new Mutex(true, "RecoverySetup_UniqueMutex", out createdNew))
-            {
-                if (!createdNew)
-                {
-                    CloseOldInstance();
-                    // Gives the killed processes time to release files and windows before this
-                    // copy builds its own window.
-                    Thread.Sleep(800);
-                }
-
-                App app = new App();
-                app.MainWindow = new MainWindow();  // 这里要保留，实例化
-                app.MainWindow.Show();
-
-                TopMostHelp.TopMostWindows();
-                app.Run();
-            }
+            this.InitializeComponent();
+            SetupInfo.Current.LoadChangeLanuage();
+            // Runs after LoadChangeLanuage so the settings service receives the chosen language
+            // rather than whatever SetupInfo held before loading.
+            SettingService.Instance.LangCode = SetupInfo.Current.LangCode;
+            SettingService.Instance.Language = SetupInfo.Current.UICulture_Name;
         }
-        
-        private static void CloseOldInstance()
+        protected override void OnStartup(StartupEventArgs e)
         {
-            // Matches by process name only, so any other process sharing this executable name is
-            // also ended; the current process is excluded by id.
-            foreach (var p in Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName)
-                                      .Where(p => p.Id != Process.GetCurrentProcess().Id))
-            {
-                // A process that already exited or cannot be killed is ignored; the wait is capped
-                // at two seconds per process.
-                using (p) try { p.Kill(); p.WaitForExit(2000); } catch { }
-            }
+            base.OnStartup(e);
         }
     }
 }
