@@ -15,8 +15,8 @@ namespace RecoverySetup
         public App() : base()
         {
             this.InitializeComponent();
-            SetupInfo.Current.LoadChangeLanuage();
-            // Runs after LoadChangeLanuage so the settings service receives the chosen language
+            SetupInfo.Current.LoadChangeLanguage();
+            // Runs after LoadChangeLanguage so the settings service receives the chosen language
             // rather than whatever SetupInfo held before loading.
             SettingService.Instance.LangCode = SetupInfo.Current.LangCode;
             SettingService.Instance.Language = SetupInfo.Current.UICulture_Name;

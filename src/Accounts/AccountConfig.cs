@@ -369,7 +369,7 @@ namespace RecoverySetup.Accounts
                             // Each weight is multiplied by 100 and rounded to an integer; for
                             // example 0.3 and 0.7 become 30 and 70, so a draw from 0 to 99 gives
                             // the first role below 30 and the second from 30 up.
-                            versionStr = configeRoluTraffic(configeDic, true);
+                            versionStr = configRoleTraffic(configeDic, true);
                         }
 
                         //存储传输灰度标识
@@ -387,7 +387,7 @@ namespace RecoverySetup.Accounts
         }
 
         //传输百分比
-        public static string configeRoluTraffic(List<Dictionary<string, string>> ab_config, bool isDownLinkRule = false)
+        public static string configRoleTraffic(List<Dictionary<string, string>> ab_config, bool isDownLinkRule = false)
         {
             string versionStr = "a";
             try

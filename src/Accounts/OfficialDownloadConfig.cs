@@ -113,7 +113,7 @@ namespace RecoverySetup.Accounts
             }
             // With no usable weight the pick is "a" when offered, otherwise the first role, so the
             // choice never fails for lack of weights.
-            var picked = valid.Count == 0 ? (roles.Contains("a") ? "a" : roles[0]) : InstallVersion.configeRoluTraffic(valid, true);
+            var picked = valid.Count == 0 ? (roles.Contains("a") ? "a" : roles[0]) : InstallVersion.configRoleTraffic(valid, true);
             // The weighted draw returns "a" on its own failure paths, which may not be an offered
             // role, so the result is checked again here.
             if (!roles.Contains(picked)) throw new InvalidDataException("invalid-role");

@@ -230,9 +230,9 @@ namespace RecoverySetup.Common
         /// A system language whose two-letter code is not offered falls back to English; an
         /// offered one stays, and LanguageHelper.LangRdTrans maps its region.
         /// </summary>
-        public void LoadChangeLanuage()
+        public void LoadChangeLanguage()
         {
-            if (!GetLaunageChangeLocationData().Exists(lang => lang.Code == LangCode))
+            if (!GetLanguageChangeLocationData().Exists(lang => lang.Code == LangCode))
             {
                 LangCode = "en";
                 UICulture_Name = "en-US";
@@ -255,7 +255,7 @@ namespace RecoverySetup.Common
         /// Code-to-culture pairs; "zh" appears twice, so a lookup by Code alone returns zh-CN
         /// first.
         /// </summary>
-        public List<ArchiveLanguage> GetLaunageChangeLocationData()
+        public List<ArchiveLanguage> GetLanguageChangeLocationData()
         {
             return new List<ArchiveLanguage>()
             {

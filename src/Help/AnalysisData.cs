@@ -20,14 +20,14 @@ namespace RecoverySetup.Help
         /// Counts calls to GetAnalysisData in this process, so the first event sends "1", the
         /// second "2", and so on.
         /// </summary>
-        static int TotalEvnetCount = 0;//所有事件总数
+        static int TotalEventCount = 0;//所有事件总数
                                        //获取当前的session 标识
         static string SessionID = Guid.NewGuid().ToString();
 
 
         public static string AppChannelName = Common.SetupInfo.Current.Platform.ToString();
 
-        static Dictionary<string, object> StanderData;
+        static Dictionary<string, object> StandardData;
 
 
   
@@ -40,15 +40,15 @@ namespace RecoverySetup.Help
         public static Dictionary<string, object> GetAnalysisData(string eventName, Dictionary<string, object> eventParams)
         {
             // Incremented before the adds, so a call whose Add throws still uses up a count.
-            TotalEvnetCount++;
+            TotalEventCount++;
 
             eventParams.Add("active_tag", "yes");
-            eventParams.Add("totalCount", TotalEvnetCount.ToString());
+            eventParams.Add("totalCount", TotalEventCount.ToString());
 
 
             // The copy constructor copies only the top level. The nested "u", "a", "d" and "g"
             // dictionaries are the cached objects, shared by every event.
-            var dic = new Dictionary<string, object>(GetStanderData()) {
+            var dic = new Dictionary<string, object>(GetStandardData()) {
                 { "s", SessionID},
                 { "en", eventName},
             };
@@ -69,16 +69,16 @@ namespace RecoverySetup.Help
         /// 3. App信息
         /// 4. 设备信息数据
         /// </summary>
-        private static Dictionary<string, object> GetStanderData()
+        private static Dictionary<string, object> GetStandardData()
         {
             // Built once per process and reused after that; only the user block is refreshed,
             // through AddUserKid.
-            if (StanderData == null)
+            if (StandardData == null)
             {
                 // "id" is Base64 of the MAC address followed by the app name, with each char
                 // narrowed to one byte (only the low 8 bits kept). For example, "AB" gives bytes
                 // 0x41 0x42, which encode as "QUI=".
-                StanderData = new Dictionary<string, object>
+                StandardData = new Dictionary<string, object>
                     {
                         { "u", GetUserInfoData() },
                         { "a", GetAppInfoData() },
@@ -93,7 +93,7 @@ namespace RecoverySetup.Help
             // Runs on every call, so campaign fields that reach SemDic after the first event are
             // still merged into the cached "u" block.
             AddUserKid();
-            return StanderData;
+            return StandardData;
         }
 
 
@@ -232,14 +232,14 @@ namespace RecoverySetup.Help
         /// <summary>
         /// Refreshes the cached user block. "kid" is set once and then kept, while the other
         /// campaign fields and host values are overwritten on every call, so later SemDic contents
-        /// win. Any exception is swallowed, including the one raised when StanderData is still null
-        /// because GetStanderData has not run yet.
+        /// win. Any exception is swallowed, including the one raised when StandardData is still null
+        /// because GetStandardData has not run yet.
         /// </summary>
         public static void AddUserKid()
         {
             try
             {
-                StanderData.TryGetValue("u", out object u_value);
+                StandardData.TryGetValue("u", out object u_value);
                 var userData = (Dictionary<string, object>)u_value;
 
                
@@ -301,8 +301,8 @@ namespace RecoverySetup.Help
 
                 // Remove then Add puts back the same object, so the value under "u" does not
                 // change.
-                StanderData.Remove("u");
-                StanderData.Add("u", userData);
+                StandardData.Remove("u");
+                StandardData.Add("u", userData);
             }
             catch (Exception)
             {

@@ -8,7 +8,7 @@ namespace RecoverySetup.Help
 {
     public class LanguageHelper
     {
-        public static List<string> InneterLanguagesList = new List<string>()
+        public static List<string> InnerLanguagesList = new List<string>()
         {
             "vi-VN",
             "tr-TR",
@@ -76,7 +76,7 @@ namespace RecoverySetup.Help
                             ? langName
                             : "zh-Hant";
                     }
-                    return InneterLanguagesList.FirstOrDefault(code => code.Split('-')[0] == langCode) ?? "en-US";
+                    return InnerLanguagesList.FirstOrDefault(code => code.Split('-')[0] == langCode) ?? "en-US";
                 }
                 // With no language code the culture name passes through unchanged, so it may name
                 // a dictionary that does not exist.

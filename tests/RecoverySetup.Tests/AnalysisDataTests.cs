@@ -24,7 +24,7 @@ namespace RecoverySetup.Tests
             ResetStandardBlock();
         }
 
-        static void ResetStandardBlock() => typeof(AnalysisData).GetField("StanderData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        static void ResetStandardBlock() => typeof(AnalysisData).GetField("StandardData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
         static Dictionary<string, object> Event(string state) => AnalysisData.GetAnalysisData("install_progress", new Dictionary<string, object> { { "state", state } });
 

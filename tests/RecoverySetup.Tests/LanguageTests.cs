@@ -24,23 +24,23 @@ namespace RecoverySetup.Tests
         {
             var cultures = SettingService.Instance.LanguageList.Select(l => l.RegionCode).ToArray();
 
-            Assert.Equal(SetupInfo.Current.GetLaunageChangeLocationData().Select(l => l.Language).ToArray(), cultures);
+            Assert.Equal(SetupInfo.Current.GetLanguageChangeLocationData().Select(l => l.Language).ToArray(), cultures);
             Assert.Equal("日本語", SettingService.Instance.LanguageList.Single(l => l.RegionCode == "ja-JP").DisplayName);
         }
 
         [Fact]
-        public void LoadChangeLanuage_TurnsAnUnlistedSystemLanguageIntoEnglish()
+        public void LoadChangeLanguage_TurnsAnUnlistedSystemLanguageIntoEnglish()
         {
             var setup = SetupInfo.Current;
             var (code, name) = (setup.LangCode, setup.UICulture_Name);
             try
             {
                 setup.Init(s => { s.LangCode = "ja"; s.UICulture_Name = "ja-JP"; });
-                setup.LoadChangeLanuage();
+                setup.LoadChangeLanguage();
                 Assert.Equal(("ja", "ja-JP"), (setup.LangCode, setup.UICulture_Name));
 
                 setup.Init(s => { s.LangCode = "sw"; s.UICulture_Name = "sw-KE"; });
-                setup.LoadChangeLanuage();
+                setup.LoadChangeLanguage();
                 Assert.Equal(("en", "en-US"), (setup.LangCode, setup.UICulture_Name));
             }
             finally
