@@ -90,25 +90,23 @@ namespace RecoverySetup.Models
 		/// </summary>
 		public static Dictionary<string, object> GetSEMInfo(string appName, int KeyConnectNum)
 		{
-			Dictionary<string, object> dictionary1;
 			try
 			{
-				string str = PostClient.HTTPGetNormal(string.Concat(PostClient.lantanexAPI, Uri.EscapeDataString(appName)));
-				Dictionary<string, object> dictionaries = (Dictionary<string, object>)(new JavaScriptSerializer()).DeserializeObject(str);
-				if (dictionaries != null && dictionaries.ContainsKey("code") && dictionaries["code"] is int)
+				string body = PostClient.HTTPGetNormal(string.Concat(PostClient.lantanexAPI, Uri.EscapeDataString(appName)));
+				Dictionary<string, object> reply = (Dictionary<string, object>)(new JavaScriptSerializer()).DeserializeObject(body);
+				if (reply != null && reply.ContainsKey("code") && reply["code"] is int)
 				{
-					if ((int)(dictionaries["code"]) == 200 && dictionaries.ContainsKey("data"))
+					if ((int)(reply["code"]) == 200 && reply.ContainsKey("data"))
 					{
-						if (dictionaries["data"] is Dictionary<string, object> item)
+						if (reply["data"] is Dictionary<string, object> item)
 						{
-							dictionary1 = item;
-							return dictionary1;
+							return item;
 						}
 						// Reading "message" throws KeyNotFoundException if the key is absent; the
 						// outer catch then logs it and returns null.
-						if (!string.IsNullOrEmpty(dictionaries["message"] as string))
+						if (!string.IsNullOrEmpty(reply["message"] as string))
 						{
-							SendNetPowerTools.TrackKidDownFail(string.Concat("返回数据中不包含data", dictionaries["message"]));
+							SendNetPowerTools.TrackKidDownFail(string.Concat("返回数据中不包含data", reply["message"]));
 						}
 						else
 						{
@@ -119,35 +117,32 @@ namespace RecoverySetup.Models
 				}
 				try
 				{
-					if (string.IsNullOrEmpty(str))
+					if (string.IsNullOrEmpty(body))
 					{
 						SendNetPowerTools.TrackKidDownFail("返回数据是null");
 					}
 					else
 					{
-						SendNetPowerTools.TrackKidDownFail(str);
+						SendNetPowerTools.TrackKidDownFail(body);
 					}
 					// The counter is a by-value parameter, so each recursive call carries its own
 					// count.
 					KeyConnectNum++;
 					if (KeyConnectNum < 5)
 					{
-						dictionary1 = PostClient.GetSEMInfo(appName, KeyConnectNum);
-						return dictionary1;
+						return PostClient.GetSEMInfo(appName, KeyConnectNum);
 					}
 				}
 				catch (Exception exception)
 				{
 					SendNetPowerTools.TrackKidDownFail(exception.Message);
 				}
-				dictionary1 = null;
 			}
 			catch (Exception exception1)
 			{
 				SendNetPowerTools.TrackKidDownFail(string.Concat("keyID请求异常", exception1.Message));
-				dictionary1 = null;
 			}
-			return dictionary1;
+			return null;
 		}
 
 		/// <summary>
@@ -155,23 +150,21 @@ namespace RecoverySetup.Models
 		/// </summary>
 		public static Dictionary<string, object> GetSEMInfoGoogleAds(string appName, int KeyConnectNum)
 		{
-			Dictionary<string, object> dictionary1;
 			try
 			{
-				string str = PostClient.HTTPGetNormal(string.Concat(PostClient.semAPI, Uri.EscapeDataString(appName)));
-				Dictionary<string, object> dictionaries = (Dictionary<string, object>)(new JavaScriptSerializer()).DeserializeObject(str);
-				if (dictionaries != null && dictionaries.ContainsKey("code") && dictionaries["code"] is int)
+				string body = PostClient.HTTPGetNormal(string.Concat(PostClient.semAPI, Uri.EscapeDataString(appName)));
+				Dictionary<string, object> reply = (Dictionary<string, object>)(new JavaScriptSerializer()).DeserializeObject(body);
+				if (reply != null && reply.ContainsKey("code") && reply["code"] is int)
 				{
-					if ((int)(dictionaries["code"]) == 200 && dictionaries.ContainsKey("data"))
+					if ((int)(reply["code"]) == 200 && reply.ContainsKey("data"))
 					{
-						if (dictionaries["data"] is Dictionary<string, object> item)
+						if (reply["data"] is Dictionary<string, object> item)
 						{
-							dictionary1 = item;
-							return dictionary1;
+							return item;
 						}
-						if (!string.IsNullOrEmpty(dictionaries["message"] as string))
+						if (!string.IsNullOrEmpty(reply["message"] as string))
 						{
-							SendNetPowerTools.TrackKidDownFail(string.Concat("返回数据中不包含data", dictionaries["message"]));
+							SendNetPowerTools.TrackKidDownFail(string.Concat("返回数据中不包含data", reply["message"]));
 						}
 						else
 						{
@@ -182,33 +175,30 @@ namespace RecoverySetup.Models
 				}
 				try
 				{
-					if (string.IsNullOrEmpty(str))
+					if (string.IsNullOrEmpty(body))
 					{
 						SendNetPowerTools.TrackKidDownFail("返回数据是null");
 					}
 					else
 					{
-						SendNetPowerTools.TrackKidDownFail(str);
+						SendNetPowerTools.TrackKidDownFail(body);
 					}
 					KeyConnectNum++;
 					if (KeyConnectNum < 5)
 					{
-						dictionary1 = PostClient.GetSEMInfoGoogleAds(appName, KeyConnectNum);
-						return dictionary1;
+						return PostClient.GetSEMInfoGoogleAds(appName, KeyConnectNum);
 					}
 				}
 				catch (Exception exception)
 				{
 					SendNetPowerTools.TrackKidDownFail(exception.Message);
 				}
-				dictionary1 = null;
 			}
 			catch (Exception exception1)
 			{
 				SendNetPowerTools.TrackKidDownFail(string.Concat("keyID请求异常", exception1.Message));
-				dictionary1 = null;
 			}
-			return dictionary1;
+			return null;
 		}
 
 		/// <summary>
@@ -244,12 +234,12 @@ namespace RecoverySetup.Models
 			}
 			try
 			{
-				Dictionary<string, object> strs = new Dictionary<string, object>()
+				Dictionary<string, object> conversionType = new Dictionary<string, object>()
 				{
 					{ "logidUrl", url },
 					{ "newType", (int)type }
 				};
-				Dictionary<string, object> strs1 = new Dictionary<string, object>();
+				Dictionary<string, object> body = new Dictionary<string, object>();
 				// Resolves the token only on first use: SetTokenOrSign may pick a token matching
 				// the landing URL, and the result is then cached in the static field.
 				if (string.IsNullOrEmpty(PostClient.token))
@@ -260,14 +250,14 @@ namespace RecoverySetup.Models
 					}
 					PostClient.token = SetupInfo.Current.config_token;
 				}
-				strs1.Add("token", PostClient.token);
-				strs1.Add("conversionTypes", new List<object>()
+				body.Add("token", PostClient.token);
+				body.Add("conversionTypes", new List<object>()
 				{
-					strs
+					conversionType
 				});
 				// The reply body is returned even for HTTP error statuses, because HTTPPostNormal
 				// reads the error response too.
-				str = PostClient.HTTPPostNormal(PostClient.baiduAPI, PostClient.ToJson(strs1));
+				str = PostClient.HTTPPostNormal(PostClient.baiduAPI, PostClient.ToJson(body));
 			}
 			catch (Exception exception1)
 			{
@@ -284,7 +274,6 @@ namespace RecoverySetup.Models
 		{
 			try
 			{
-				PostClient.ToJson(data);
 				return await PostClient.HttpPostMultipartFormData(PostClient.WMAPI, PostClient.ToJson(data), "body");
 			}
 			catch (Exception exception)
@@ -327,7 +316,7 @@ namespace RecoverySetup.Models
 					HttpClientHandler httpClientHandler = new HttpClientHandler();
 					HttpRequestMessage httpRequestMessage = new HttpRequestMessage(System.Net.Http.HttpMethod.Post, url)
 					{
-						Headers = { ExpectContinue = new bool?(false) },
+						Headers = { ExpectContinue = false },
 						Content = multipartFormDataContent
 					};
 					using (HttpClient httpClient = new HttpClient(httpClientHandler))
@@ -349,21 +338,20 @@ namespace RecoverySetup.Models
 			httpWebRequest.Method = "POST";
 			byte[] bytes = Encoding.UTF8.GetBytes(jsonStr);
 			httpWebRequest.ContentType = "application/json";
-			int length = (int)bytes.Length;
-			httpWebRequest.ContentLength = (long)length;
+			httpWebRequest.ContentLength = bytes.Length;
 			Stream requestStream = httpWebRequest.GetRequestStream();
-			requestStream.Write(bytes, 0, (int)bytes.Length);
+			requestStream.Write(bytes, 0, bytes.Length);
 			requestStream.Close();
 			string end;
 			try
 			{
-				end = (new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream(), Encoding.GetEncoding("utf-8"))).ReadToEnd();
+				end = (new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream(), Encoding.UTF8)).ReadToEnd();
 			}
 			catch (WebException webException)
 			{
 				// A WebException without a response (DNS failure, timeout) has a null Response, so
 				// this line throws to the caller.
-				end = (new StreamReader(((HttpWebResponse)webException.Response).GetResponseStream(), Encoding.GetEncoding("utf-8"))).ReadToEnd();
+				end = (new StreamReader(((HttpWebResponse)webException.Response).GetResponseStream(), Encoding.UTF8)).ReadToEnd();
 			}
 			return end;
 		}
@@ -386,16 +374,15 @@ namespace RecoverySetup.Models
 					}
 					using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
 					{
-						string end1 = streamReader.ReadToEnd();
+						end = streamReader.ReadToEnd();
 						httpWebResponse.Close();
 						streamReader.Close();
-						end = end1;
 					}
 				}
 			}
 			catch (WebException webException)
 			{
-				using (StreamReader streamReader = new StreamReader(((HttpWebResponse)webException.Response).GetResponseStream(), Encoding.GetEncoding("utf-8")))
+				using (StreamReader streamReader = new StreamReader(((HttpWebResponse)webException.Response).GetResponseStream(), Encoding.UTF8))
 				{
 					end = streamReader.ReadToEnd();
 				}
@@ -412,8 +399,8 @@ namespace RecoverySetup.Models
 			Dictionary<string, object> dictionary;
 			try
 			{
-				string str = string.Concat(PostClient.semAPI, Uri.EscapeDataString(fileName));
-				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(str);
+				string requestUrl = string.Concat(PostClient.semAPI, Uri.EscapeDataString(fileName));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(requestUrl);
 				// 5-second limits on connect and on each read keep setup from stalling on this
 				// request.
 				httpWebRequest.Timeout = 5000;
@@ -424,33 +411,31 @@ namespace RecoverySetup.Models
 					{
 						using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
 						{
-							char[] chrArray = new char[131073];
-							int num = 0;
-							while (num < (int)chrArray.Length)
+							char[] buffer = new char[131073];
+							int total = 0;
+							while (total < buffer.Length)
 							{
-								int num1 = streamReader.Read(chrArray, num, (int)chrArray.Length - num);
-								int num2 = num1;
-								if (num1 <= 0)
+								int read = streamReader.Read(buffer, total, buffer.Length - total);
+								if (read <= 0)
 								{
 									break;
 								}
-								num = num + num2;
+								total = total + read;
 							}
-							if (num == (int)chrArray.Length)
+							if (total == buffer.Length)
 							{
-								dictionary = null;
-								return dictionary;
+								return null;
 							}
-							JObject jTokens = JObject.Parse(new string(chrArray, 0, num));
+							JObject reply = JObject.Parse(new string(buffer, 0, total));
 							// Null is returned unless "code" is exactly 200 and "data" is a JSON
 							// object.
-							if (jTokens["code"]?.ToObject<int>() != 200 || !(jTokens["data"] is JObject jObjects))
+							if (reply["code"]?.ToObject<int>() != 200 || !(reply["data"] is JObject data))
 							{
 								dictionary = null;
 							}
 							else
 							{
-								dictionary = jObjects.ToObject<Dictionary<string, object>>();
+								dictionary = data.ToObject<Dictionary<string, object>>();
 							}
 						}
 					}
@@ -480,7 +465,7 @@ namespace RecoverySetup.Models
 			{
 				str = JsonConvert.ToString(obj as string);
 			}
-			else if (!(obj is Dictionary<string, object> strs))
+			else if (!(obj is Dictionary<string, object> dictionary))
 			{
 				List<object> objs = obj as List<object>;
 				if (objs != null)
@@ -498,50 +483,48 @@ namespace RecoverySetup.Models
 			}
 			else
 			{
-				str = PostClient.DictionaryToJson(strs);
+				str = PostClient.DictionaryToJson(dictionary);
 			}
 			return str;
 		}
 
 		private static string DictionaryToJson(Dictionary<string, object> dict)
 		{
-			IEnumerable<string> strs = 
+			IEnumerable<string> pairs = 
 				from d in dict
-				select string.Format("\"{0}\": {1}", d.Key, string.Join(",", new string[] { PostClient.ToJson(d.Value) }));
+				select string.Format("\"{0}\": {1}", d.Key, PostClient.ToJson(d.Value));
 
-			return "{" + string.Join(",", strs) + "}";
+			return "{" + string.Join(",", pairs) + "}";
 		}
 
 		private static string ListToJson(List<object> list)
 		{
-			IEnumerable<string> strs = 
+			IEnumerable<string> items = 
 				from d in list
 				select PostClient.ToJson(d);
 
-			return "[" + string.Join(",", strs) + "]";
+			return "[" + string.Join(",", items) + "]";
 		}
 
 		public static byte[] GZipCompressString(string rawString)
 		{
 			// Returns null for null or empty input rather than an empty gzip stream.
-			if (string.IsNullOrEmpty(rawString) || rawString.Length == 0)
+			if (string.IsNullOrEmpty(rawString))
 			{
 				return null;
 			}
-			return PostClient.Compress(Encoding.UTF8.GetBytes(rawString.ToString()));
+			return PostClient.Compress(Encoding.UTF8.GetBytes(rawString));
 		}
 
 		public static byte[] Compress(byte[] rawData)
 		{
-			byte[] array;
 			MemoryStream memoryStream = new MemoryStream();
 			// leaveOpen is true so the MemoryStream stays readable after Close flushes the gzip
 			// footer; ToArray must run after Close or the output is truncated.
 			GZipStream gZipStream = new GZipStream(memoryStream, CompressionMode.Compress, true);
-			gZipStream.Write(rawData, 0, (int)rawData.Length);
+			gZipStream.Write(rawData, 0, rawData.Length);
 			gZipStream.Close();
-			array = memoryStream.ToArray();
-			return array;
+			return memoryStream.ToArray();
 		}
 
 		public static void SendMsgToQH(string qhclickid, string eventName)
@@ -571,30 +554,29 @@ namespace RecoverySetup.Models
 				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(PostClient.QHApi);
 				httpWebRequest.Method = "POST";
 				httpWebRequest.ContentType = "application/json;charset=utf-8";
-				string value = "";
+				string appKey = "";
 				if (!string.IsNullOrEmpty(SetupInfo.Current.config_sign))
 				{
-					value = SetupInfo.Current.config_sign;
+					appKey = SetupInfo.Current.config_sign;
 				}
-				string value2 = "";
+				string secret = "";
 				if (!string.IsNullOrEmpty(SetupInfo.Current.config_secret))
 				{
-					value2 = SetupInfo.Current.config_secret;
+					secret = SetupInfo.Current.config_secret;
 				}
 				string json = PostClient.ToJson(dict);
 				// The App-Sign header is the MD5 of the secret followed by the exact body bytes
 				// sent, so the JSON must not change after this point.
-				string mD5WithString = PostClient.GetMD5WithString(value2 + json);
-				httpWebRequest.Headers["App-Key"] = value;
-				httpWebRequest.Headers["App-Sign"] = mD5WithString;
+				string appSign = PostClient.GetMD5WithString(secret + json);
+				httpWebRequest.Headers["App-Key"] = appKey;
+				httpWebRequest.Headers["App-Sign"] = appSign;
 				byte[] bytes = Encoding.UTF8.GetBytes(json);
 				httpWebRequest.ContentType = "application/json";
-				int length = (int)bytes.Length;
-				httpWebRequest.ContentLength = (long)length;
+				httpWebRequest.ContentLength = bytes.Length;
 				Stream requestStream = httpWebRequest.GetRequestStream();
-				requestStream.Write(bytes, 0, (int)bytes.Length);
+				requestStream.Write(bytes, 0, bytes.Length);
 				requestStream.Close();
-				Console.WriteLine((new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream(), Encoding.GetEncoding("utf-8"))).ReadToEnd());
+				Console.WriteLine((new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream(), Encoding.UTF8)).ReadToEnd());
 			}
 			catch (Exception)
 			{
@@ -603,19 +585,19 @@ namespace RecoverySetup.Models
 
 		public static string GetMD5WithString(string source)
 		{
-			MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
+			MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 			byte[] bytes = Encoding.UTF8.GetBytes(source);
-			byte[] numArray = mD5CryptoServiceProvider.ComputeHash(bytes, 0, (int)bytes.Length);
-			mD5CryptoServiceProvider.Clear();
-			string empty = string.Empty;
-			for (int i = 0; i < (int)numArray.Length; i++)
+			byte[] hash = md5.ComputeHash(bytes, 0, bytes.Length);
+			md5.Clear();
+			string hex = string.Empty;
+			for (int i = 0; i < hash.Length; i++)
 			{
-				empty = string.Concat(empty, Convert.ToString(numArray[i], 16).PadLeft(2, '0'));
+				hex = string.Concat(hex, Convert.ToString(hash[i], 16).PadLeft(2, '0'));
 			}
 			// Each byte is already padded to two hex digits, so this only matters if the hash is
 			// shorter than 16 bytes.
-			empty = empty.PadLeft(32, '0');
-			return empty;
+			hex = hex.PadLeft(32, '0');
+			return hex;
 		}
 
 		/// <summary>
@@ -628,13 +610,13 @@ namespace RecoverySetup.Models
 			{
 				if (SetupInfo.Current.Platform.ToString().Equals("QH360SEM"))
 				{
-					string saveConfigFilePatg = PostClient.GetSaveConfigFilePatg("QH360");
+					string saveConfigFilePath = PostClient.GetSaveConfigFilePatg("QH360");
 					string json = PostClient.ToJson(new Dictionary<string, object>()
 					{
 						{ "sign", SetupInfo.Current.config_sign },
 						{ "secret", SetupInfo.Current.config_secret }
 					});
-					File.WriteAllText(saveConfigFilePatg, json, Encoding.UTF8);
+					File.WriteAllText(saveConfigFilePath, json, Encoding.UTF8);
 				}
 				else if (!string.IsNullOrEmpty(SetupInfo.Current.config_token))
 				{
@@ -685,32 +667,32 @@ namespace RecoverySetup.Models
 					}
 					// Missing "QH360Config" or "orginUrl" keys throw and are swallowed, leaving
 					// sign and secret unchanged.
-					Dictionary<string, object> item = SetupInfo.Current.config_dic["QH360Config"] as Dictionary<string, object>;
-					string item1 = SendNetPowerTools.SemDic["orginUrl"] as string;
-					foreach (string key in item.Keys)
+					Dictionary<string, object> qhConfig = SetupInfo.Current.config_dic["QH360Config"] as Dictionary<string, object>;
+					string originUrl = SendNetPowerTools.SemDic["orginUrl"] as string;
+					foreach (string key in qhConfig.Keys)
 					{
-						if (!item1.Contains(key))
+						if (!originUrl.Contains(key))
 						{
 							continue;
 						}
-						Dictionary<string, object> strs = item[key] as Dictionary<string, object>;
-						SetupInfo.Current.config_sign = strs["sign"] as string;
-						SetupInfo.Current.config_secret = strs["secret"] as string;
+						Dictionary<string, object> signConfig = qhConfig[key] as Dictionary<string, object>;
+						SetupInfo.Current.config_sign = signConfig["sign"] as string;
+						SetupInfo.Current.config_secret = signConfig["secret"] as string;
 					}
 				}
 				else if (SetupInfo.Current.config_dic != null && SendNetPowerTools.SemDic != null)
 				{
-					Dictionary<string, object> strs1 = SetupInfo.Current.config_dic["BDConfig"] as Dictionary<string, object>;
+					Dictionary<string, object> bdConfig = SetupInfo.Current.config_dic["BDConfig"] as Dictionary<string, object>;
 					if (SendNetPowerTools.SemDic.ContainsKey("orginUrl"))
 					{
-						string item2 = SendNetPowerTools.SemDic["orginUrl"] as string;
-						foreach (string str in strs1.Keys)
+						string originUrl = SendNetPowerTools.SemDic["orginUrl"] as string;
+						foreach (string key in bdConfig.Keys)
 						{
-							if (!item2.Contains(str))
+							if (!originUrl.Contains(key))
 							{
 								continue;
 							}
-							SetupInfo.Current.config_token = strs1[str] as string;
+							SetupInfo.Current.config_token = bdConfig[key] as string;
 						}
 					}
 				}
