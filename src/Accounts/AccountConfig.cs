@@ -32,21 +32,17 @@ namespace RecoverySetup.Accounts
             {
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-                using (Stream stream1 = response.GetResponseStream())
-                using (Stream stream2 = new FileStream(locationPath, FileMode.Create))
+                using (Stream responseStream = response.GetResponseStream())
+                using (Stream fileStream = new FileStream(locationPath, FileMode.Create))
                 {
-                    long allLength = response.ContentLength;
-                    long num1 = 0L;
                     byte[] buffer = new byte[2048];
-                    // The byte counter is kept but never read; the whole response is copied to the
-                    // file before the config is parsed.
-                    for (int length = stream1.Read(buffer, 0, buffer.Length); length > 0; length = stream1.Read(buffer, 0, buffer.Length))
+                    // The whole response is copied to the file before the config is parsed.
+                    for (int length = responseStream.Read(buffer, 0, buffer.Length); length > 0; length = responseStream.Read(buffer, 0, buffer.Length))
                     {
-                        num1 = length + num1;
-                        stream2.Write(buffer, 0, length);
+                        fileStream.Write(buffer, 0, length);
                     }
-                    stream2.Close();
-                    stream1.Close();
+                    fileStream.Close();
+                    responseStream.Close();
                 }
                 // Parsing runs only after the file is fully written and closed; any failure is
                 // swallowed and the delegate is not invoked.
@@ -110,19 +106,16 @@ namespace RecoverySetup.Accounts
             {
                 var request = (HttpWebRequest)WebRequest.Create(SetupInfo.Current.url);
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-                using (Stream stream1 = response.GetResponseStream())
-                using (Stream stream2 = new FileStream(SetupInfo.Current.AccountLocationPath, FileMode.Create))
+                using (Stream responseStream = response.GetResponseStream())
+                using (Stream fileStream = new FileStream(SetupInfo.Current.AccountLocationPath, FileMode.Create))
                 {
-                    long allLength = response.ContentLength;
-                    long num1 = 0L;
                     byte[] buffer = new byte[2048];
-                    for (int length = stream1.Read(buffer, 0, buffer.Length); length > 0; length = stream1.Read(buffer, 0, buffer.Length))
+                    for (int length = responseStream.Read(buffer, 0, buffer.Length); length > 0; length = responseStream.Read(buffer, 0, buffer.Length))
                     {
-                        num1 = length + num1;
-                        stream2.Write(buffer, 0, length);
+                        fileStream.Write(buffer, 0, length);
                     }
-                    stream2.Close();
-                    stream1.Close();
+                    fileStream.Close();
+                    responseStream.Close();
                 }
 
                 if (File.Exists(SetupInfo.Current.AccountLocationPath))
@@ -182,16 +175,16 @@ namespace RecoverySetup.Accounts
                     SetupInfo.Current.ConfigCurrentVersion = versionDic[ruleStr];
                 }
 
-                var ruleOne = ruleStr + "-name";
+                var nameRuleName = ruleStr + "-name";
 
                 // Without a package name for the role nothing is set, and the earlier download
                 // settings stay in effect.
-                if (!versionDic.ContainsKey(ruleOne) || string.IsNullOrWhiteSpace(versionDic[ruleOne]))
+                if (!versionDic.ContainsKey(nameRuleName) || string.IsNullOrWhiteSpace(versionDic[nameRuleName]))
                 {
                     return;
                 }
 
-                var fileName = versionDic[ruleOne];
+                var fileName = versionDic[nameRuleName];
                 var aliUrlStr = ConstructDownloadUrl("https://packages.vendor.example", fileName);
                 var hostRuleName = ruleStr + "-host";
                 var hostRuleStr = versionDic.ContainsKey(hostRuleName)
@@ -356,20 +349,19 @@ namespace RecoverySetup.Accounts
                         else
                         {
                             //计算出传输灰度标识：a 或者 c
-                            var configs = config_dic["ab_config"];
-                            ArrayList abArra = (ArrayList)config_dic["ab_config"];
-                            List<Dictionary<string, string>> configeDic = new List<Dictionary<string, string>>();
+                            ArrayList abArray = (ArrayList)config_dic["ab_config"];
+                            List<Dictionary<string, string>> abConfigs = new List<Dictionary<string, string>>();
 
-                            foreach (var item in abArra)
+                            foreach (var item in abArray)
                             {
                                 var eachDic = (item as Dictionary<string, object>).ToDictionary(kvp => kvp.Key, kvp => kvp.Value.ToString());
-                                configeDic.Add(eachDic);
+                                abConfigs.Add(eachDic);
                             }
 
                             // Each weight is multiplied by 100 and rounded to an integer; for
                             // example 0.3 and 0.7 become 30 and 70, so a draw from 0 to 99 gives
                             // the first role below 30 and the second from 30 up.
-                            versionStr = configRoleTraffic(configeDic, true);
+                            versionStr = configRoleTraffic(abConfigs, true);
                         }
 
                         //存储传输灰度标识
@@ -398,24 +390,24 @@ namespace RecoverySetup.Accounts
                     var versionPercent = 0;
                     foreach (var configDic in ab_config)
                     {
-                        var iconPercentStr = StrToFloat(configDic.First().Value, isDownLinkRule) * 100;
-                        var iconPercent = (int)System.Math.Round(iconPercentStr, 0);
-                        versionPercent = versionPercent + iconPercent;
+                        var rolePercentValue = StrToFloat(configDic.First().Value, isDownLinkRule) * 100;
+                        var rolePercent = (int)System.Math.Round(rolePercentValue, 0);
+                        versionPercent = versionPercent + rolePercent;
                     }
 
                     // When the rounded weights sum to zero, Next(0, 0) returns 0, no running total
                     // exceeds it, and the default "a" is returned.
                     int nextInt = random.Next(0, versionPercent);//得到一个随机位置
 
-                    var threadShortValue = 0;
+                    var runningPercent = 0;
                     foreach (var configDic in ab_config)
                     {
-                        var iconPercentStr = StrToFloat(configDic.First().Value, isDownLinkRule) * 100;
-                        var iconPercent = (int)System.Math.Round(iconPercentStr, 0);
-                        threadShortValue = threadShortValue + iconPercent;
+                        var rolePercentValue = StrToFloat(configDic.First().Value, isDownLinkRule) * 100;
+                        var rolePercent = (int)System.Math.Round(rolePercentValue, 0);
+                        runningPercent = runningPercent + rolePercent;
                         // Strictly greater keeps each role's share equal to its weight, since the
                         // draw is at most one less than the total.
-                        if (threadShortValue > nextInt)
+                        if (runningPercent > nextInt)
                         {
                             versionStr = configDic.First().Key;//最终配置文件
                             return versionStr;
