@@ -63,7 +63,6 @@ namespace RecoverySetup.Help
         /// </summary>
         private void ReadInfo()
         {
-            DirectoryInfo directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             var deviceBrand = ReadByWMI<string>("root\\cimv2", "Win32_Computersystem", "Manufacturer");
             var deviceModels = ReadByWMI<string>("root\\cimv2", "Win32_Computersystem", "Model");
             var physicalMemory = ReadByWMI<ulong>("root\\cimv2", "Win32_Computersystem", "TotalPhysicalMemory");
@@ -74,12 +73,7 @@ namespace RecoverySetup.Help
             var timeZone = TimeZoneInfo.Local.BaseUtcOffset.ToString();
             var osVersion = ReadByWMI<string>("root\\cimv2", "Win32_OperatingSystem", "Version");
             var osArchitecture = ReadByWMI<string>("root\\cimv2", "Win32_OperatingSystem", "OSArchitecture");
-            // This WMI MAC value is read but never used; MACAddress comes from the network
-            // interface scan below.
-            var mac = ReadByWMI<string>("root\\cimv2", "Win32_NetworkAdapterConfiguration", "MacAddress", "IPEnabled  = true and MacAddress is not null");
-            // The class name carries a trailing space inside the query text; WQL tolerates it
-            // because the where clause follows.
-            var ipAddress = ReadByWMI<string[]>("root\\cimv2", "Win32_NetworkAdapterConfiguration ", "IPAddress", "IPEnabled  = true and MacAddress is not null");
+            var ipAddress = ReadByWMI<string[]>("root\\cimv2", "Win32_NetworkAdapterConfiguration", "IPAddress", "IPEnabled  = true and MacAddress is not null");
             MACAddress = GetMacByNetworkInterface();
             // Guid is left null unless the temp file exists and can be read.
             if (File.Exists(Path.Combine(Path.GetTempPath(), "Guid.xml")))
@@ -171,32 +165,32 @@ namespace RecoverySetup.Help
         {
             try
             {
-                var machineGuidInReg = String.Empty;
                 var machineGuid64bit = String.Empty;
+                var machineGuid32bit = String.Empty;
                 Microsoft.Win32.RegistryKey localKey64bit = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
                 Microsoft.Win32.RegistryKey localKey32bit = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
-                Microsoft.Win32.RegistryKey key = localKey64bit.OpenSubKey("SOFTWARE\\Microsoft\\Cryptography", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
-                Microsoft.Win32.RegistryKey key1 = localKey32bit.OpenSubKey("SOFTWARE\\Microsoft\\Cryptography", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
-                machineGuidInReg = key.GetValue("MachineGuid", "default").ToString();
-                machineGuid64bit = key1.GetValue("MachineGuid", "default").ToString();
-                key.Close();
-                key1.Close();
+                Microsoft.Win32.RegistryKey key64bit = localKey64bit.OpenSubKey("SOFTWARE\\Microsoft\\Cryptography", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                Microsoft.Win32.RegistryKey key32bit = localKey32bit.OpenSubKey("SOFTWARE\\Microsoft\\Cryptography", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                machineGuid64bit = key64bit.GetValue("MachineGuid", "default").ToString();
+                machineGuid32bit = key32bit.GetValue("MachineGuid", "default").ToString();
+                key64bit.Close();
+                key32bit.Close();
                 localKey64bit.Close();
                 localKey32bit.Close();
-                key.Dispose();
-                key1.Dispose();
+                key64bit.Dispose();
+                key32bit.Dispose();
                 localKey64bit.Dispose();
                 localKey32bit.Dispose();
-                key = null;
-                key1 = null;
+                key64bit = null;
+                key32bit = null;
                 localKey32bit = null;
-                if (machineGuidInReg != "default")
-                {
-                    return machineGuidInReg;
-                }
-                else if (machineGuid64bit != "default")
+                if (machineGuid64bit != "default")
                 {
                     return machineGuid64bit;
+                }
+                else if (machineGuid32bit != "default")
+                {
+                    return machineGuid32bit;
                 }
                 else
                 {
@@ -229,8 +223,8 @@ namespace RecoverySetup.Help
                         {
                             // An up interface with a shorter address makes Substring throw, which
                             // ends the scan and returns whatever was found so far.
-                            string strTemp = macAddress.Replace(":", "").Substring(0, 6);
-                            if (!exceptlist.Contains(strTemp))
+                            string prefix = macAddress.Replace(":", "").Substring(0, 6);
+                            if (!exceptlist.Contains(prefix))
                             {
                                 break;
                             }
