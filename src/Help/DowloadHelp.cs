@@ -33,9 +33,9 @@ namespace RecoverySetup.Help
             // wrapped in an AggregateException.
             return Task.Run(async () =>
             {
-                var retrunJson = await GetDowloadJson(packageName);
+                var returnJson = await GetDowloadJson(packageName);
                 var serializer = new JavaScriptSerializer();
-                return serializer.Deserialize<DownloaDataModel>(retrunJson);
+                return serializer.Deserialize<DownloaDataModel>(returnJson);
             }).Result;
         }
 

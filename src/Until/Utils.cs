@@ -76,19 +76,19 @@ namespace RecoverySetup.Until
         /// 写入修改文本文件
         /// </summary>
         /// <param name="filePath"></param>
-        /// <param name="txtConteng"></param>
-        public static void TxtFileOverwrite(string filePath,string txtConteng)
+        /// <param name="txtContent"></param>
+        public static void TxtFileOverwrite(string filePath,string txtContent)
         {
             // FileMode.Create truncates an existing file; the text is written in the system's
             // default ANSI code page, not UTF-8.
-            FileStream fs2 = new FileStream(filePath, System.IO.FileMode.Create);
+            FileStream fileStream = new FileStream(filePath, System.IO.FileMode.Create);
             //获得字节数组
-            byte[] data = System.Text.Encoding.Default.GetBytes(txtConteng);
+            byte[] data = System.Text.Encoding.Default.GetBytes(txtContent);
             //开始写入
-            fs2.Write(data, 0, data.Length);
+            fileStream.Write(data, 0, data.Length);
             // 清空缓冲区、关闭流
-            fs2.Flush();
-            fs2.Close();
+            fileStream.Flush();
+            fileStream.Close();
         }
 
 
@@ -104,7 +104,7 @@ namespace RecoverySetup.Until
             {
                 // Removes spaces, turns full-width brackets into ASCII ones, then strips every
                 // bracketed part, e.g. "Tool (x64).exe" becomes "Tool.exe".
-                string str = Regex.Replace(downExeName.Replace(" ", "").Replace("（", "(").Replace("）", ")").Replace("（", "(").Replace("）", ")"), @"\([^\(]*\)", "");
+                string str = Regex.Replace(downExeName.Replace(" ", "").Replace("（", "(").Replace("）", ")"), @"\([^\(]*\)", "");
                 return str;
             }
             catch (Exception)
