@@ -16,7 +16,7 @@ namespace RecoverySetup.Help
     public class AdsHelper
     {
         public static string PrintDriverAdvertisementDataFilePath;
-        static string PrintDriverAdvertisement = "FileRecovery_Ads_Official";
+        static string AdvertisementSourceName = "FileRecovery_Ads_Official";
         static string officialFileName;
         static string officialEntryName;
         static string officialDirectory;
@@ -138,7 +138,7 @@ namespace RecoverySetup.Help
                 var directory = officialDirectory;
                 if (directory == null) return;
                 Directory.CreateDirectory(directory);
-                var sourceFile = Path.Combine(directory, PrintDriverAdvertisement + ".txt");
+                var sourceFile = Path.Combine(directory, AdvertisementSourceName + ".txt");
                 var cachedFile = File.Exists(sourceFile) ? File.ReadAllText(sourceFile).Trim() : null;
                 // A name recorded by an earlier run takes priority, so the campaign data stays
                 // tied to the first installer that ran.
@@ -214,32 +214,32 @@ namespace RecoverySetup.Help
                     Directory.CreateDirectory(directoryPath);
                 }
 
-                string PrintAdvertisementFilePath = Path.Combine(directoryPath, PrintDriverAdvertisement+".txt");
-                if (!File.Exists(PrintAdvertisementFilePath))
+                string advertisementFilePath = Path.Combine(directoryPath, AdvertisementSourceName+".txt");
+                if (!File.Exists(advertisementFilePath))
                 {
-                    File.WriteAllText(PrintAdvertisementFilePath, exeName, Encoding.UTF8);
+                    File.WriteAllText(advertisementFilePath, exeName, Encoding.UTF8);
                 }
                 else
                 {
                     // Unlike the Official path, the stored name is not trimmed here.
-                    var exeNameTXT = File.ReadAllText(PrintAdvertisementFilePath);
-                    if (File.Exists(Path.Combine(directoryPath, exeNameTXT + ".json")))
+                    var storedExeName = File.ReadAllText(advertisementFilePath);
+                    if (File.Exists(Path.Combine(directoryPath, storedExeName + ".json")))
                     {
-                        PrintAdvertisementFilePath = Path.Combine(directoryPath, exeNameTXT + ".json");
-                        SendNetPowerTools.SemDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(PrintAdvertisementFilePath));
+                        advertisementFilePath = Path.Combine(directoryPath, storedExeName + ".json");
+                        SendNetPowerTools.SemDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(advertisementFilePath));
                         return;
                     }
                     else
                     {
                         // When no cache file matches, the marker is reset to the current name.
-                        File.WriteAllText(PrintAdvertisementFilePath, exeName, Encoding.UTF8);
+                        File.WriteAllText(advertisementFilePath, exeName, Encoding.UTF8);
                     }
 
                 }
 
              
-                PrintAdvertisementFilePath = Path.Combine(directoryPath, exeName + ".json");
-                if (!File.Exists(PrintAdvertisementFilePath))
+                advertisementFilePath = Path.Combine(directoryPath, exeName + ".json");
+                if (!File.Exists(advertisementFilePath))
                 {
                     Dictionary<string, object> data = new Dictionary<string, object>();
                     await System.Threading.Tasks.Task.Run(() =>
@@ -252,13 +252,13 @@ namespace RecoverySetup.Help
                     if (data?.Any()==true)
                     {
                         var content = JsonConvert.SerializeObject(data,Formatting.Indented);
-                        File.WriteAllText(PrintAdvertisementFilePath, content);
+                        File.WriteAllText(advertisementFilePath, content);
                         try
                         {
 
                             // SemDic is re-read from the file, so it holds exactly what was
                             // persisted.
-                            SendNetPowerTools.SemDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(PrintAdvertisementFilePath));
+                            SendNetPowerTools.SemDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(advertisementFilePath));
                             SendNetPowerTools.TrackInstallerCheck("AdvertisementSaveSucess", "succ");
                         }
                         catch (Exception)
@@ -270,7 +270,7 @@ namespace RecoverySetup.Help
                 }
                 else
                 {
-                    SendNetPowerTools.SemDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(PrintAdvertisementFilePath));
+                    SendNetPowerTools.SemDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(advertisementFilePath));
                 }
 
 

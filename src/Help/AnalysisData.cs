@@ -83,7 +83,7 @@ namespace RecoverySetup.Help
                         { "u", GetUserInfoData() },
                         { "a", GetAppInfoData() },
                         { "d", GetDeviceInfoData() },
-                        { "id", Convert.ToBase64String((LocalInfoReader.Instance.MACAddress + AppName).Select(v => (byte)(short)v).ToArray()) },
+                        { "id", Convert.ToBase64String((LocalInfoReader.Instance.MACAddress + AppName).Select(v => (byte)v).ToArray()) },
                         { "c", AppChannelName },
                         { "g" , GetGeoInfoData()}
                     };
@@ -341,13 +341,13 @@ namespace RecoverySetup.Help
             var s = System.Text.Encoding.UTF8.GetBytes(source);
             var bytes = md5.ComputeHash(s, 0, s.Length);
             md5.Clear();
-            string t2 = string.Empty;
+            string hex = string.Empty;
             for (int i = 0; i < bytes.Length; i++)
             {
-                t2 += System.Convert.ToString(bytes[i], 16).PadLeft(2, '0');
+                hex += System.Convert.ToString(bytes[i], 16).PadLeft(2, '0');
             }
-            t2 = t2.PadLeft(32, '0');
-            return t2;
+            hex = hex.PadLeft(32, '0');
+            return hex;
         }
 
 
