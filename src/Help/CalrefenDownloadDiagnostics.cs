@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Collections.Generic;
+using System.Linq;
 using RecoverySetup.Common;
 using RecoverySetup.Models;
 using RecoverySetup.Until;
@@ -207,10 +208,7 @@ namespace RecoverySetup.Help
             try
             {
                 var addresses = System.Net.Dns.GetHostAddresses(host);
-                var value = string.Join(",", System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(addresses, delegate (IPAddress item)
-                {
-                    return item.ToString();
-                })));
+                var value = string.Join(",", addresses.Select(item => item.ToString()));
                 return Clip(value);
             }
             catch (Exception ex)

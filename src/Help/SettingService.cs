@@ -81,7 +81,7 @@ namespace RecoverySetup.Help
                 _language = value;
                 var lang = value.Split('-')[0];
                 var langRegion = LanguageHelper.LangRdTrans(LangCode, value);
-                // LangRdTrans never returns null in the shown code, so this branch does not run.
+                // LangRdTrans never returns null, so this branch does not run.
                 if (langRegion == null)
                 {
                     _language = "en-US";

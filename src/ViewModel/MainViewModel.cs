@@ -76,7 +76,7 @@ namespace RecoverySetup.ViewModel
             set => SetProperty(ref titleName, value); 
         }
         #endregion
-        #region & 方法蚍
+        #region & 方法
         /// <summary>
         /// 修改界面
         /// </summary>
