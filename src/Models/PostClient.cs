@@ -138,9 +138,9 @@ namespace RecoverySetup.Models
 					SendNetPowerTools.TrackKidDownFail(exception.Message);
 				}
 			}
-			catch (Exception exception1)
+			catch (Exception exception)
 			{
-				SendNetPowerTools.TrackKidDownFail(string.Concat("keyID请求异常", exception1.Message));
+				SendNetPowerTools.TrackKidDownFail(string.Concat("keyID请求异常", exception.Message));
 			}
 			return null;
 		}
@@ -194,9 +194,9 @@ namespace RecoverySetup.Models
 					SendNetPowerTools.TrackKidDownFail(exception.Message);
 				}
 			}
-			catch (Exception exception1)
+			catch (Exception exception)
 			{
-				SendNetPowerTools.TrackKidDownFail(string.Concat("keyID请求异常", exception1.Message));
+				SendNetPowerTools.TrackKidDownFail(string.Concat("keyID请求异常", exception.Message));
 			}
 			return null;
 		}
@@ -259,9 +259,9 @@ namespace RecoverySetup.Models
 				// reads the error response too.
 				str = PostClient.HTTPPostNormal(PostClient.baiduAPI, PostClient.ToJson(body));
 			}
-			catch (Exception exception1)
+			catch (Exception exception)
 			{
-				str = exception1.ToString();
+				str = exception.ToString();
 			}
 			return str;
 		}
